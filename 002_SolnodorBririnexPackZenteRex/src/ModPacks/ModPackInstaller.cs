@@ -40,7 +40,7 @@ public class ModPackInstaller
     {
         get
         {
-            return PackInfo.GetPackInfoFromDisk(PackInfoSavePath);
+            return ZenteRex.PackInfo.PackInfo.GetPackInfoFromDisk(PackInfoSavePath);
         }
     }
 

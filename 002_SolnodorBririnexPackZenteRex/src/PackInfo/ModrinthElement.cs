@@ -1,5 +1,4 @@
 using Solnodor.BririnexPack.ZenteRex.IO;
-using Modrinth.Net;
 
 namespace Solnodor.BririnexPack.ZenteRex.PackInfo;
 

@@ -59,7 +59,12 @@ public class PackInfo
         return JsonSerializer.Deserialize<PackInfo>(File.ReadAllText(path));
     }
 
-    public IEnumerable<ElementGroup> GetOptionalElements() => OptionalCategories.SelectMany(GetOptionalElements);
+    /// <summary>
+    /// With onlyDefaults, only the categories marked IsDefault are flattened: the pack's own
+    /// default choice.
+    /// </summary>
+    public IEnumerable<ElementGroup> GetOptionalElements(bool onlyDefaults = false)
+        => OptionalCategories.Where(c => !onlyDefaults || c.IsDefault).SelectMany(GetOptionalElements);
 
     /// <summary>
     /// Flattens a category tree depth first: a category's own groups come before those of its
