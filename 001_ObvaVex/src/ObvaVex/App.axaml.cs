@@ -33,7 +33,8 @@ public partial class App : Application
     {
         // Blocks the constructor until the pack description has downloaded, before any window
         // exists; a failed download throws out of App's constructor.
-        var packInfo = PackInfo.GetPackInfoFromWeb("https://static.packs.example/TestServer/SkyTest10.json").Result;
+        var packInfo = PackInfo.GetPackInfoFromWeb(
+            ConfigurationManager.OpenExeConfiguration(GetType().Assembly.Location).AppSettings.Settings["PackInfoUri"].Value).Result;
         services.AddSingleton(packInfo);
 
         services.AddSingleton<IMinecraftLauncherService, MinecraftLauncherService>();
