@@ -238,7 +238,7 @@ public partial class MainWindow : Window
             }
 
             var errors =
-                await _packInstaller.Install(noOptionalModsWanted, infoOptionalMods: autoSelectedOptionals);
+                await _packInstaller.Install(noOptionalModsWanted, includedOptionalGroups: autoSelectedOptionals);
             
             // All errors are shown in one box and logged one by one, and the game is not started.
             if (errors.Count != 0)

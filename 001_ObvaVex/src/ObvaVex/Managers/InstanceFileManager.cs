@@ -1,0 +1,5 @@
+namespace ObvaVex.Managers;
+
+public class InstanceFileManager : IInstanceFileManager
+{
+}

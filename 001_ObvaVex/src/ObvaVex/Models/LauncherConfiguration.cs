@@ -1,0 +1,6 @@
+namespace ObvaVex.Models;
+
+public class LauncherConfiguration
+{
+    public LaunchOptions LaunchOptions { get; set; } = new();
+}
