@@ -5,7 +5,7 @@
 set -e
 root=$(cd "$(dirname "$0")" && pwd)
 out="$root/001_ObvaVex/src/ObvaVex/bin/Debug/net10.0"
-dotnet build "$root/001_ObvaVex/src/ObvaVex/ObvaVex.csproj" -v q -nologo
+dotnet build "$root/001_ObvaVex/src/ObvaVex/ObvaVex.csproj" -v q -nologo -clp:ErrorsOnly
 cat > "$out/ObvaVex.local.config" <<XML
 <appSettings>
   <add key="PackInfoUri" value="http://127.0.0.1:8765/TestServer/SkyTest10.json" />
@@ -14,5 +14,6 @@ XML
 python3 -m http.server 8765 --bind 127.0.0.1 --directory "$root/stubs/PackServer" >/dev/null 2>&1 &
 server=$!
 trap 'kill $server' EXIT
+mkdir -p "${XDG_CONFIG_HOME:-$HOME/.config}"
 sleep 1
 MODRINTH_API_URL=http://127.0.0.1:8765/v2/ PATH="$root/stubs/bin:$PATH" dotnet "$out/ObvaVex.dll"
