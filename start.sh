@@ -16,4 +16,4 @@ server=$!
 trap 'kill $server' EXIT
 mkdir -p "${XDG_CONFIG_HOME:-$HOME/.config}"
 sleep 1
-MODRINTH_API_URL=http://127.0.0.1:8765/v2/ PATH="$root/stubs/bin:$PATH" dotnet "$out/ObvaVex.dll"
+MODRINTH_API_URL=http://127.0.0.1:8765/v2/ PATH="$root/stubs/WindowsPrograms:$PATH" dotnet "$out/ObvaVex.dll"

@@ -1,5 +1,5 @@
 // Stand-in for the WebView2 runtime, which exists only on Windows: it counts as installed once its
-// stand-in installer, stubs/bin/MicrosoftEdgeWebview2Setup.exe, has written the version file.
+// stand-in installer, stubs/WindowsPrograms/MicrosoftEdgeWebview2Setup.exe, has written the version file.
 namespace WebView2Runtime;
 
 public static class Runtime

@@ -116,7 +116,7 @@ public sealed class StandIns : IDisposable
             root = Path.GetDirectoryName(root)!;
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", TestApp.AppData);
         Environment.SetEnvironmentVariable("MODRINTH_API_URL", TestApp.PackServer + "v2/");
-        Environment.SetEnvironmentVariable("PATH", Path.Combine(root, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
+        Environment.SetEnvironmentVariable("PATH", Path.Combine(root, "stubs", "WindowsPrograms") + ":" + Environment.GetEnvironmentVariable("PATH"));
         File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "ObvaVex.local.config"),
             $"<appSettings><add key=\"PackInfoUri\" value=\"{TestApp.PackServer}TestServer/SkyTest10.json\" /></appSettings>");
 
