@@ -17,25 +17,25 @@ public class PackTests
     {
         var pack = await TestPack();
         var folder = Directory.CreateTempSubdirectory().FullName;
-        string File(string name) => Path.Combine(folder, name);
+        string InFolder(string name) => Path.Combine(folder, name);
         Assert.Empty(await new ModPackInstaller(pack, folder).Install(["config"], []));
-        await TestApp.Until(() => System.IO.File.Exists(File("mods/lithium.jar")));
-        Assert.False(System.IO.File.Exists(File("config/sodium-options.json")));
+        await TestApp.Until(() => File.Exists(InFolder("mods/lithium.jar")));
+        Assert.False(File.Exists(InFolder("config/sodium-options.json")));
 
         // The pack changes: the options file gets other content, lithium goes; on disk, sodium is damaged.
         var zoomify = pack.GetOptionalElements().SelectMany(g => g.Elements).Single(e => e.FileName == "zoomify.jar");
         pack.Elements = pack.Elements.Where(e => e.FileName is not ("lithium.jar" or "sodium-options.json"))
             .Append(new WebElement("sodium-options.json", zoomify.Checksum, ["config"], "config", "Sodium options", null, await zoomify.GetUri()));
-        await System.IO.File.WriteAllTextAsync(File("mods/sodium.jar"), "damaged");
-        var modmenuWritten = System.IO.File.GetLastWriteTimeUtc(File("mods/modmenu.jar"));
+        await File.WriteAllTextAsync(InFolder("mods/sodium.jar"), "damaged");
+        var modmenuWritten = File.GetLastWriteTimeUtc(InFolder("mods/modmenu.jar"));
 
         Assert.Empty(await new ModPackInstaller(pack, folder).Install([], []));
 
-        await TestApp.Until(() => System.IO.File.Exists(File("config/sodium-options.json"))
-                                  && FileUtils.Checksum(File("mods/sodium.jar")) == pack.Elements.First().Checksum);
-        Assert.Equal(zoomify.Checksum, FileUtils.Checksum(File("config/sodium-options.json")));
-        Assert.False(System.IO.File.Exists(File("mods/lithium.jar")));
-        Assert.Equal(modmenuWritten, System.IO.File.GetLastWriteTimeUtc(File("mods/modmenu.jar")));
+        await TestApp.Until(() => File.Exists(InFolder("config/sodium-options.json"))
+                                  && FileUtils.Checksum(InFolder("mods/sodium.jar")) == pack.Elements.First().Checksum);
+        Assert.Equal(zoomify.Checksum, FileUtils.Checksum(InFolder("config/sodium-options.json")));
+        Assert.False(File.Exists(InFolder("mods/lithium.jar")));
+        Assert.Equal(modmenuWritten, File.GetLastWriteTimeUtc(InFolder("mods/modmenu.jar")));
     }
 
     [Fact]
