@@ -61,7 +61,7 @@ public class LauncherTests
     }
 
     [AvaloniaFact]
-    public async Task AFailedDownloadIsListedInABoxAndTheGameIsNotStarted()
+    public async Task AFailedDownloadOrLaunchIsShownInABoxAndTheGameIsNotStarted()
     {
         var (window, pack) = await TestApp.Start();
         pack.Elements = pack.Elements.Append(new WebElement("gone.jar", "0", ["mod"], "mods", "Gone", null,
@@ -73,6 +73,15 @@ public class LauncherTests
         await TestApp.NoMessageBox();
         Assert.True(File.Exists(Path.Combine(pack.ProfilePath, "mods/sodium.jar")));
         Assert.False(File.Exists(pack.GameLog()));
+
+        // The game version is deleted after the launcher installed it.
+        pack.Elements = pack.Elements.SkipLast(1);
+        Directory.Delete(Path.Combine(pack.ProfilePath, "versions"), true);
+        TestApp.Click(window, Resources.Launch);
+        await TestApp.Answer(ButtonResult.Yes);
+        Assert.Equal(string.Format(Resources.SomethingWentWrong, $"Minecraft {pack.FullVersionName} is not installed."),
+            await TestApp.Answer(ButtonResult.Ok));
+        Assert.True(window.IsVisible);
     }
 
     [AvaloniaFact]
@@ -86,6 +95,13 @@ public class LauncherTests
         Directory.CreateDirectory(pack.ProfilePath);
         TestApp.Click(window, Resources.OpenModpackFolder);
         await TestApp.NoMessageBox();
+
+        // Without Explorer on the PATH, the failure is shown.
+        var path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", "");
+        TestApp.Click(window, Resources.OpenModpackFolder);
+        Environment.SetEnvironmentVariable("PATH", path);
+        Assert.StartsWith(string.Format(Resources.SomethingWentWrong, ""), await TestApp.Answer(ButtonResult.Ok));
     }
 
     [AvaloniaFact]
@@ -115,10 +131,14 @@ public class LauncherTests
     public async Task LaunchOptionsAreSavedShownAgainAndUsedAtLaunch()
     {
         var (window, pack) = await TestApp.Start();
-        await TestApp.Until(() => window.Config is not null);
+        window.Box("tbxScreenWidth").Text = "1280";
+        window.Box("tbxScreenHeight").Text = "tall";
+        TestApp.Click(window, Resources.Save);
+        Assert.Contains("\"tall\"", await TestApp.Answer(ButtonResult.Ok));
+        Assert.Null(window.Config!.LaunchOptions.ScreenWidth);
+
         window.Box("tbxMemory").Text = "3072";
         window.Box("tbxJvmArguments").Text = "-XX:+UseG1GC -Xss2M";
-        window.Box("tbxScreenWidth").Text = "1280";
         window.Box("tbxScreenHeight").Text = " ";
         TestApp.Click(window, Resources.Save);
         await TestApp.Until(() => File.Exists(Path.Combine(TestApp.AppData, "ObvaVex", "configuration.json")));

@@ -34,7 +34,7 @@ public partial class MainWindow : Window
     private static readonly Logger logger = LogManager.GetCurrentClassLogger();
     private readonly SavedSessionManager _savedSessionManager;
     private readonly LauncherConfigurationManager _launcherConfigurationManager;
-    public LauncherConfiguration? Config { get; set; }
+    public LauncherConfiguration? Config { get; set; } = new();
     private readonly ModPackInstaller _packInstaller;
     private readonly PackInfo _packInfo;
     private readonly WebView2InstallationManager _webView2InstallationManager;
@@ -133,10 +133,10 @@ public partial class MainWindow : Window
     private void LoadLauncherCustomisation()
     {
         Title = "Obtedex 2 - powered by ObvaVex v0.2.0";
-        var iconCust = AssetLoader.Open(new Uri($"{BaseRessourceFolder}Customs/Icon.ico"));
+        using var iconCust = AssetLoader.Open(new Uri($"{BaseRessourceFolder}Customs/Icon.ico"));
         if (iconCust != null) Icon = new WindowIcon(iconCust);
 
-        var bgCust = AssetLoader.Open(new Uri($"{BaseRessourceFolder}Customs/Background.png"));
+        using var bgCust = AssetLoader.Open(new Uri($"{BaseRessourceFolder}Customs/Background.png"));
         if (bgCust != null) Border.Background = new ImageBrush()
         {
             Source = new Avalonia.Media.Imaging.Bitmap(bgCust),
@@ -287,9 +287,12 @@ public partial class MainWindow : Window
         }
         catch (Exception e)
         {
-            // The exception is logged here before it leaves the handler.
+            // The exception is logged and shown here, as nothing above the click handler catches it.
             logger.Log(LogLevel.Error, e.Message, e);
-            throw;
+            await MessageBoxManager.GetMessageBoxStandard(
+                    Assets.Resources.Error,
+                    string.Format(Assets.Resources.SomethingWentWrong, e.Message))
+                .ShowAsync();
         }
     }
 
@@ -313,7 +316,10 @@ public partial class MainWindow : Window
         catch (Exception exc)
         {
             logger.Log(LogLevel.Error, exc.Message, exc);
-            throw;
+            await MessageBoxManager.GetMessageBoxStandard(
+                    Assets.Resources.Error,
+                    string.Format(Assets.Resources.SomethingWentWrong, exc.Message))
+                .ShowAsync();
         }
     }
 
@@ -393,8 +399,18 @@ public partial class MainWindow : Window
 
     private async void SaveLaunchOptionsClick(object? sender, RoutedEventArgs e)
     {
-        // Blank number boxes become null. Non-numeric text makes int.Parse throw, and then nothing
-        // is saved.
+        // Blank number boxes become null. Non-numeric text is shown in an error box, and then
+        // nothing is changed or saved.
+        var notANumber = new[] { this.tbxMemory.Text, this.tbxScreenWidth.Text, this.tbxScreenHeight.Text }
+            .FirstOrDefault(t => !string.IsNullOrWhiteSpace(t) && !int.TryParse(t, out _));
+        if (notANumber is not null)
+        {
+            await MessageBoxManager.GetMessageBoxStandard(
+                Assets.Resources.Error,
+                string.Format(Assets.Resources.SomethingWentWrong, $"\"{notANumber}\" is not a whole number")
+            ).ShowAsync();
+            return;
+        }
         Config.LaunchOptions.AllocatedMb = string.IsNullOrWhiteSpace(this.tbxMemory.Text) ? null : int.Parse(this.tbxMemory.Text);
         // Only null text clears the arguments; an empty box is stored as a one-element array
         // holding "".
