@@ -19,7 +19,7 @@ public class PackTests
         var folder = Directory.CreateTempSubdirectory().FullName;
         string InFolder(string name) => Path.Combine(folder, name);
         Assert.Empty(await new ModPackInstaller(pack, folder).Install(["config"], []));
-        await TestApp.Until(() => File.Exists(InFolder("mods/lithium.jar")));
+        Assert.True(File.Exists(InFolder("mods/lithium.jar")));
         Assert.False(File.Exists(InFolder("config/sodium-options.json")));
 
         // The pack changes: the options file gets other content, lithium goes; on disk, sodium is damaged.
@@ -31,11 +31,31 @@ public class PackTests
 
         Assert.Empty(await new ModPackInstaller(pack, folder).Install([], []));
 
-        await TestApp.Until(() => File.Exists(InFolder("config/sodium-options.json"))
-                                  && FileUtils.Checksum(InFolder("mods/sodium.jar")) == pack.Elements.First().Checksum);
+        Assert.Equal(pack.Elements.First().Checksum, FileUtils.Checksum(InFolder("mods/sodium.jar")));
         Assert.Equal(zoomify.Checksum, FileUtils.Checksum(InFolder("config/sodium-options.json")));
         Assert.False(File.Exists(InFolder("mods/lithium.jar")));
         Assert.Equal(modmenuWritten, File.GetLastWriteTimeUtc(InFolder("mods/modmenu.jar")));
+    }
+
+    [AvaloniaFact]
+    public async Task TwoInstallsAtOnceBothFinishAndExcludedOrUnwritableFilesAreNotListedAsPresent()
+    {
+        var pack = await TestPack();
+        var (first, second) = (Directory.CreateTempSubdirectory().FullName, Directory.CreateTempSubdirectory().FullName);
+        var shaders = pack.GetOptionalElements().Single(g => g.Name == "Complementary");
+        Directory.CreateDirectory(Path.Combine(first, "mods", "lithium.jar"));
+
+        // Both start on the UI thread, as the launcher's clicks do.
+        var errors = await Task.WhenAll(new ModPackInstaller(pack, first).Install([], []),
+            new ModPackInstaller(pack, second).Install([], [shaders]));
+        Assert.StartsWith("Lithium: ", Assert.Single(errors[0]));
+        Assert.Empty(errors[1]);
+        Assert.Equal([shaders], new ModPackInstaller(pack, second).GetPresentOptionalElements());
+
+        // An update that excludes the shaders' tag leaves their file, no longer listed as installed.
+        Assert.Empty(await new ModPackInstaller(pack, second).Install(["shaderpack"], [shaders]));
+        Assert.True(File.Exists(Path.Combine(second, "shaderpacks", "complementary.zip")));
+        Assert.Empty(new ModPackInstaller(pack, second).GetPresentOptionalElements()!);
     }
 
     [Fact]
@@ -63,5 +83,9 @@ public class PackTests
         Assert.Null(root.SubNodes[1].IsSelected);
         Assert.Null(root.IsSelected);
         Assert.Equal([b], root.GetSelectedElements());
+
+        var onlySubcategories = new PackInfo.ModCategory("only sub", "", true, [new PackInfo.ModCategory("sub", "", false, null, [c])], null);
+        Assert.Equal([c], new PackInfo { OptionalCategories = [onlySubcategories] }.GetOptionalElements());
+        Assert.Equal("sub", OptionNode.FromModCategory(onlySubcategories).SubNodes.Single().Title);
     }
 }

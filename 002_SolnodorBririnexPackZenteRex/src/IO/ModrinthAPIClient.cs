@@ -42,7 +42,7 @@ public class ModrinthAPIClient
         }
         catch (ModrinthApiException ex) 
         {
-            return null;
+            throw;
         }
     }
 }

@@ -72,10 +72,10 @@ internal class RessourceDownloader<T>
     public async Task<List<WebData>?> Download(IProgress<ProgressReport> progress, IEnumerable<T> ressource, Func<T, Task<string>> getUriDelegate, CancellationTokenSource cts)
     {
         //On attend d'avoir accès à l'indicateur que la Task de téléchargement est en train de tourner.
-        DownloaderAvailable.Wait();
+        await DownloaderAvailable.WaitAsync();
 
-        //On crée une liste privée pour la sécurité des threads.
-        processed = new ConcurrentBag<WebData>();
+        //On crée une liste privée pour la sécurité des threads ; on garde la nôtre, car un appel suivant remplace le champ.
+        var results = processed = new ConcurrentBag<WebData>();
 
         //On initialise les compteurs.
         progressCount = 0;
@@ -116,7 +116,7 @@ internal class RessourceDownloader<T>
             DownloaderAvailable.Release();
         }
 
-        return processed.ToList();
+        return results.ToList();
     }
 
     

@@ -96,6 +96,19 @@ public class ModPackInstaller
             {
                 installErrors.AddRange(datas.Where(d => !d.Completed).Select(d => d.Ex != null ? d.Ressource.Name + ": " + d.Ex.Message : "Une erreur non gérée est survenue."));
             }
+
+            // The files are written here, before the manifest, and a write error is listed like a download error.
+            foreach (var data in datas.Where(d => d is { Completed: true, Data: not null }))
+            {
+                try
+                {
+                    await WriteElementToDisk(data.Ressource, data.Data!);
+                }
+                catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+                {
+                    installErrors.Add(data.Ressource.Name + ": " + ex.Message);
+                }
+            }
         }
 
        
@@ -135,7 +148,8 @@ public class ModPackInstaller
 
         ICollection<string>? installErrors = await DownloadElements(elementsToDownload);
 
-        WriteManifest(elements);
+        // Excluded elements are left on disk as they are, and no longer listed as installed.
+        WriteManifest(elements.Where(e => !e.Tags.Any(tag => excludedTags.Contains(tag))));
         
         return installErrors;
     }
@@ -162,11 +176,10 @@ public class ModPackInstaller
         return false;
     }
 
-    private async void ProgressHandler(RessourceDownloader<PackInfo.Element>.ProgressReport progressReport)
+    private void ProgressHandler(RessourceDownloader<PackInfo.Element>.ProgressReport progressReport)
     {
         if (progressReport.WebData is { Completed: true, Data: not null })
         {
-            await WriteElementToDisk(progressReport.WebData.Ressource, progressReport.WebData.Data);
             InstallProgress?.Report(progressReport.PercentageComplete);
         }
     }

@@ -72,8 +72,8 @@ public class PackInfo
     /// </summary>
     private static IEnumerable<ElementGroup> GetOptionalElements(ModCategory category)
     {
-        // Elements is nullable in the record, yet is enumerated here without a check.
-        List<ElementGroup> elementList = category.Elements.ToList();
+        // A category may hold only subcategories, with no groups of its own.
+        List<ElementGroup> elementList = category.Elements?.ToList() ?? [];
         if (category.SubCategories != null)
             elementList.AddRange(category.SubCategories.SelectMany(GetOptionalElements));
 

@@ -126,7 +126,7 @@ namespace TestOptionSelector.ViewModels
         public static OptionNode FromModCategory(PackInfo.ModCategory category, OptionNode parent = null, IEnumerable<ElementGroup> preSelectedElements = null)
         {
             // The element nodes get their Parent link only through this copy.
-            var node = new OptionNode(category.Lib, null, new ObservableCollection<OptionNode>(category.Elements.Select(e =>
+            var node = new OptionNode(category.Lib, null, new ObservableCollection<OptionNode>((category.Elements ?? []).Select(e =>
             {
                 bool isSelected = preSelectedElements != null && preSelectedElements.ToList().Contains(e);
                 return new OptionNode(e.Name, e, isSelected);
