@@ -4,8 +4,8 @@
 # It needs an X display; on a machine without a screen: xvfb-run -a ./start.sh
 set -e
 root=$(cd "$(dirname "$0")" && pwd)
-out="$root/001_ObvaVex/src/ObvaVex/bin/Debug/net10.0"
-dotnet build "$root/001_ObvaVex/src/ObvaVex/ObvaVex.csproj" -v q -nologo -clp:ErrorsOnly
+out="$root/src/ObvaVex/bin/Debug/net10.0"
+dotnet build "$root/src/ObvaVex/ObvaVex.csproj" -v q -nologo -clp:ErrorsOnly
 cat > "$out/ObvaVex.local.config" <<XML
 <appSettings>
   <add key="PackInfoUri" value="http://127.0.0.1:8765/TestServer/SkyTest10.json" />
