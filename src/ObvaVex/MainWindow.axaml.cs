@@ -111,7 +111,7 @@ public partial class MainWindow : Window
                 var restoredOrNull = await _loginService.RestoreSession(msession);
                 Session = restoredOrNull ?? OfflineSession.GetDefaultOfflineSession();
             }
-            else if (lastSession is OfflineSession osession)
+            else if (lastSession is OfflineSession)
             {
                 this.Session = lastSession;
             }
@@ -224,7 +224,7 @@ public partial class MainWindow : Window
                 this.VersionIsInstalled = await _launcher.IsModpackVersionInstalledAsync();
             }
 
-            var noOptionalModsWanted = new List<string>();
+            var excludedTags = new List<string>();
             var autoSelectedOptionals = new List<ElementGroup>();
 
             if (this.optionTreeView.SelectedItems is not null)
@@ -233,12 +233,12 @@ public partial class MainWindow : Window
                 // not from the TreeView's own selection.
                 autoSelectedOptionals.AddRange(
                     this.optionTreeView.Items.WhereNotNull()
-                        .SelectMany(o => ((OptionNode)o)!.GetSelectedElements())
+                        .SelectMany(o => ((OptionNode)o).GetSelectedElements())
                 );
             }
 
             var errors =
-                await _packInstaller.Install(noOptionalModsWanted, includedOptionalGroups: autoSelectedOptionals);
+                await _packInstaller.Install(excludedTags, includedOptionalGroups: autoSelectedOptionals);
             
             // All errors are shown in one box and logged one by one, and the game is not started.
             if (errors.Count != 0)
@@ -257,14 +257,14 @@ public partial class MainWindow : Window
             
             if (Session.Equals(OfflineSession.GetDefaultOfflineSession()))
             {
-                var good = await MessageBoxManager.GetMessageBoxStandard(
+                var promptResult = await MessageBoxManager.GetMessageBoxStandard(
                     Assets.Resources.DefaultUsername,
                     Assets.Resources.DefaultUsernameWarning,
                     ButtonEnum.YesNo
                 ).ShowAsync();
             
                 // Launch goes ahead unless the player answers No.
-                if (good.HasFlag(ButtonResult.No)) return;
+                if (promptResult.HasFlag(ButtonResult.No)) return;
             }
             DownloadBarDetails.IsVisible = true;
             DownloadBar.IsVisible = true;
