@@ -40,9 +40,5 @@ public class ModrinthAPIClient
         {
             return null;
         }
-        catch (ModrinthApiException ex) 
-        {
-            throw;
-        }
     }
 }

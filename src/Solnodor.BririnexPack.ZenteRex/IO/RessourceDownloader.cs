@@ -90,7 +90,7 @@ internal class RessourceDownloader<T>
                CancellationToken = cts.Token
            };
 
-           await Parallel.ForEachAsync(ressource!, options,
+           await Parallel.ForEachAsync(ressource, options,
                 async (d, token) =>
                 {
                     try

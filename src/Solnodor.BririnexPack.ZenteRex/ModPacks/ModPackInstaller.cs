@@ -194,7 +194,7 @@ public class ModPackInstaller
         }
         else
         {
-            directory = Path.Combine(InstancePath, element.Subfolder.ToString());
+            directory = Path.Combine(InstancePath, element.Subfolder);
         }
 
         string filePath = Path.Combine(directory, element.FileName);
@@ -223,7 +223,7 @@ public class ModPackInstaller
         }
         else
         {
-            directory = Path.Combine(InstancePath, element.Subfolder.ToString());
+            directory = Path.Combine(InstancePath, element.Subfolder);
         }
 
         string filePath = Path.Combine(directory, element.FileName);

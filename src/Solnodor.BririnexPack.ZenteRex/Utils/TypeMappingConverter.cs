@@ -10,7 +10,7 @@ namespace Solnodor.BririnexPack.ZenteRex.Utils;
 public class TypeMappingConverter<TType, TImplementation> : JsonConverter<TType> where TImplementation : TType
 {
     public override TType? Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
-        => (TType?)JsonSerializer.Deserialize<TImplementation>(ref reader, options);
+        => JsonSerializer.Deserialize<TImplementation>(ref reader, options);
 
     public override void Write(Utf8JsonWriter writer, TType value, JsonSerializerOptions options)
         => JsonSerializer.Serialize(writer, (TImplementation?)value, options);
